@@ -318,7 +318,7 @@ namespace Wedding_Guest_Tracker
             {
                 // The bin keeps its earlier contents. The file is replaced on the next
                 // ExportRecycleData.
-                MessageBox.Show("RecycleBin.dat file corrupted, program will generate a new data file.", "Data.dat File Corrupted", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                MessageBox.Show("RecycleBin.dat file corrupted, program will generate a new data file.", "RecycleBin.dat File Corrupted", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
             finally
             {
