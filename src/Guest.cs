@@ -236,11 +236,12 @@ namespace Wedding_Guest_Tracker
             try
             {
                 // This is a relative path, so it resolves against the current working directory.
-                // Any failure to open the file is treated as a missing file, and GuestDB is left
-                // as it was.
-                s = new FileStream("Data.dat", FileMode.Open);
+                // The file is only read here, so a read-only file opens. Only a missing file leaves
+                // GuestDB as it was; any other failure to open it reaches the caller, so that the
+                // next export cannot overwrite a file that is there.
+                s = new FileStream("Data.dat", FileMode.Open, FileAccess.Read);
             }
-            catch
+            catch (FileNotFoundException)
             {
                 MessageBox.Show("Could not find the data file" + Environment.NewLine + Environment.NewLine + "If this is the first time running this program, a new data file will be created."
                     + Environment.NewLine + Environment.NewLine + "If not, please relocate the Data.dat file to the same folder as the program is installed to.", "Could not find data file", 
@@ -300,9 +301,9 @@ namespace Wedding_Guest_Tracker
 
             try
             {
-                s = new FileStream("RecycleBin.dat", FileMode.Open);
+                s = new FileStream("RecycleBin.dat", FileMode.Open, FileAccess.Read);
             }
-            catch
+            catch (FileNotFoundException)
             {
                 // A missing bin file is expected on first use, so it is skipped without a message.
                 return;

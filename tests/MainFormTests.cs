@@ -67,8 +67,14 @@ namespace Wedding_Guest_Tracker
                 }
             };
             timer.Start();
-            made = new MainForm();
-            timer.Stop();
+            try
+            {
+                made = new MainForm();
+            }
+            finally
+            {
+                timer.Stop();
+            }
             return captions;
         }
 
@@ -81,6 +87,29 @@ namespace Wedding_Guest_Tracker
 
             Assert.Equal(new[] { "Smith" }, Names(form.guestList));
             Assert.Equal(new[] { "Jones" }, Names(form.recycleList));
+
+            // Files that another program is reading, and lets others only read, still load.
+            using (new FileStream("Data.dat", FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (new FileStream("RecycleBin.dat", FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Empty(MessagesWhileMaking(out form));
+            }
+            Assert.Equal(new[] { "Smith" }, Names(form.guestList));
+            Assert.Equal(new[] { "Jones" }, Names(form.recycleList));
+        }
+
+        [Fact]
+        public void FileThatCannotBeOpenedStopsTheStartInsteadOfCountingAsMissing()
+        {
+            SavedFiles(NewGuest("Smith"), NewGuest("Jones"));
+
+            foreach (String file in new[] { "Data.dat", "RecycleBin.dat" })
+            {
+                using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None))
+                {
+                    Assert.ThrowsAny<IOException>(() => MessagesWhileMaking(out form));
+                }
+            }
         }
 
         [Fact]
